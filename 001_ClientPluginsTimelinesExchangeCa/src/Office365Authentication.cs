@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Finkit.ManicTime.Shared.Logging;
+using Microsoft.Identity.Client;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+	public class Office365Authentication
+	{
+		private const string TokenCacheFormat = "MsalV3";
+		private readonly Office365Credentials credentials;
+		private byte[] serializedTokenCache;
+
+		public Office365Authentication( Office365Credentials globalCredentials )
+		{
+			this.credentials = globalCredentials;
+		}
+
+		private void OnBeforeAccess( TokenCacheNotificationArgs a )
+		{
+			// With no stored cache, MSAL starts empty and silent sign-in then needs the user.
+			if( this.serializedTokenCache != null )
+			{
+				try
+				{
+					a.TokenCache.DeserializeMsalV3( this.serializedTokenCache );
+				}
+				catch( Exception ex )
+				{
+					ApplicationLog.WriteError( ex );
+
+					// If the bytes are not in MsalV3 form, the older ADAL format is tried; if both
+					// fail, the cache stays empty.
+					try
+					{
+						a.TokenCache.DeserializeAdalV3( this.serializedTokenCache );
+					}
+					catch( Exception ex2 )
+					{
+						ApplicationLog.WriteError( ex2 );
+					}
+				}
+			}
+		}
+
+		private void OnAfterAccess( TokenCacheNotificationArgs a )
+		{
+			if( a.HasStateChanged )
+			{
+				this.serializedTokenCache = a.TokenCache.SerializeMsalV3();
+			}
+		}
+
+		public async Task AuthenticateAsync()
+		{
+			var publicClientApp = PublicClientApplicationBuilder.Create( "5f9b08b5-efa3-47cb-8220-04f41b87bed2" ).WithRedirectUri( "msal5f9b08b5-efa3-47cb-8220-04f41b87bed2://auth" ).Build();
+			// No before-access hook is set here, so interactive sign-in starts from an empty cache
+			// and the saved cache holds only this account.
+			publicClientApp.UserTokenCache.SetAfterAccess( this.OnAfterAccess );
+
+			var authenticationResult = await publicClientApp.AcquireTokenInteractive( new[] { "https://outlook.office365.com/EWS.AccessAsUser.All" } ).ExecuteAsync();
+
+			this.credentials.SetGlobalCredentials( authenticationResult, this.serializedTokenCache, TokenCacheFormat );
+		}
+
+		public async Task RefreshTokenSilentlyAsync( Boolean shouldAuthenticate )
+		{
+			try
+			{
+				// The stored cache is loaded first so the before-access hook has bytes to
+				// deserialize.
+				this.serializedTokenCache = this.credentials.SerializedTokenCache;
+
+				if( shouldAuthenticate )
+				{
+					var cfga = this.AuthenticateAsync().ConfigureAwait( false );
+
+					await cfga;
+				}
+				else
+				{
+					var publicClientApp = PublicClientApplicationBuilder.Create( "5f9b08b5-efa3-47cb-8220-04f41b87bed2" ).WithRedirectUri( "msal5f9b08b5-efa3-47cb-8220-04f41b87bed2://auth" ).Build();
+
+					publicClientApp.UserTokenCache.SetBeforeAccess( this.OnBeforeAccess );
+
+					var atGetAllAccounts = publicClientApp.GetAccountsAsync().ConfigureAwait( false );
+
+					var allAccounts = await atGetAllAccounts;
+
+					// The after-access hook is attached only now, so loading accounts does not
+					// overwrite the stored cache; from here on, any cache change is kept for
+					// saving.
+					publicClientApp.UserTokenCache.SetAfterAccess( this.OnAfterAccess );
+
+					// With no cached account, null is passed and MSAL is expected to throw
+					// MsalUiRequiredException, which leads to the interactive sign-in below.
+					var aquireTokenSilent = publicClientApp.AcquireTokenSilent( new[] { "https://outlook.office365.com/EWS.AccessAsUser.All" }, allAccounts.FirstOrDefault() );
+
+					var authenticationResult = await aquireTokenSilent.ExecuteAsync();
+
+					this.credentials.SetGlobalCredentials( authenticationResult, this.serializedTokenCache, TokenCacheFormat );
+				}
+			}
+			catch( Exception ex5 )
+			{
+				// Only a UI-required failure falls back to interactive sign-in; any other error is
+				// logged and the stored credentials stay as they were.
+				if( ex5 is MsalUiRequiredException )
+				{
+					var atAuthenticate = this.AuthenticateAsync().ConfigureAwait( false );
+
+					await atAuthenticate;
+				}
+				else
+				{
+					ApplicationLog.WriteError( ex5 );
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Globalization;
+
+using Google.Apis.Calendar.v3.Data;
+
+namespace ClientPlugins.Timelines.GoogleCalendar;
+
+public class CalendarGroup
+{
+    public string Id { get; set; }
+    public string Title { get; set; }
+    public int Color { get; set; }
+    public CalendarEvent[] CalendarEvents { get; set; }
+}
+
+/// <summary>
+/// Flattened Google event; an all-day event is marked by a missing DateTime on its start.
+/// </summary>
+public class CalendarEvent
+{
+    public string Id { get; set; }
+    public DateTime StartTime { get; set; }
+    public DateTime EndTime { get; set; }
+    public string Summary { get; set; }
+    public string Description { get; set; }
+    public string Location { get; set; }
+    public bool IsAllDay { get; set; }
+
+    public static CalendarEvent FromGoogleEvent(Event googleEvent) =>
+        new CalendarEvent()
+        {
+            Id = googleEvent.Id,
+            Summary = googleEvent.Summary,
+            Description = googleEvent.Description,
+            Location = googleEvent.Location,
+            IsAllDay = !googleEvent.Start.DateTime.HasValue,
+            StartTime = googleEvent.Start.DateTime ??
+                        DateTime.ParseExact(googleEvent.Start.Date, "yyyy-MM-dd", CultureInfo.InvariantCulture),
+            EndTime = googleEvent.End.DateTime ??
+                      DateTime.ParseExact(googleEvent.End.Date, "yyyy-MM-dd", CultureInfo.InvariantCulture),
+        };
+}

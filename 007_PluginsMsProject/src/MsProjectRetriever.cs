@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Finkit.ManicTime.Common.Win32.COM;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
+
+namespace Plugins.MsProject;
+
+/// <summary>
+/// The result is kept in the cache until the tracker sees a document change, so the COM query runs
+/// only after such a change.
+/// </summary>
+[DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.UntilDocumentChanged)]
+public class MsProjectRetriever : DocumentRetreiverBase
+{
+    private const uint RpcServerCallRetryLater = 2147549450u;
+
+    private readonly Dictionary<string, DocumentInfo> _workSheetDocInfos = new();
+
+    protected override bool CheckForProcess(ApplicationInfo application)
+    {
+        // Ordinal comparison, so the process name must match "WINPROJ" with exactly this casing.
+        return string.Equals(application.ProcessName, "WINPROJ", StringComparison.Ordinal);
+    }
+
+    /// <summary>
+    /// Returns null when the open project has no name; the name is reported as the document and its
+    /// extension-stripped form as the group.
+    /// </summary>
+    private DocumentInfo GetDocInfo()
+    {
+        object obj = null;
+        try
+        {
+            obj = MarshalEx.GetActiveObject("MSProject.Application");
+            dynamic activeProject = obj.GetType().InvokeMember("ActiveProject", BindingFlags.GetProperty, null, obj, null);
+            dynamic projectName = activeProject.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, activeProject, null);
+
+            if (string.IsNullOrEmpty(projectName))
+                return null;
+
+            var docInfo = new DocumentInfo();
+            // For "Plan.mpp" the group is "Plan" and the document is "Plan.mpp".
+            docInfo.DocumentGroupName = System.IO.Path.GetFileNameWithoutExtension(projectName);
+            docInfo.DocumentName = projectName;
+            docInfo.DocumentType = "Document";
+
+            return docInfo;
+        }
+        finally
+        {
+            // Only the application object is released here; activeProject is not passed to
+            // ReleaseComObject.
+            if (obj != null)
+                Marshal.ReleaseComObject(obj);
+        }
+    }
+}
