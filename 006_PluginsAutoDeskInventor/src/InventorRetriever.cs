@@ -18,6 +18,11 @@ public class InventorRetriever : DocumentRetreiverBase
 		return string.Equals(application.ProcessName, "inventorM", StringComparison.OrdinalIgnoreCase);
 	}
 
+	protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
+	{
+		return Execute();
+	}
+
 	private DocumentInfo? Execute()
 	{
 		DocumentInfo? result = null;

@@ -26,6 +26,11 @@ public class MsProjectRetriever : DocumentRetreiverBase
         return string.Equals(application.ProcessName, "WINPROJ", StringComparison.Ordinal);
     }
 
+    protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
+    {
+        return GetDocInfo();
+    }
+
     /// <summary>
     /// Returns null when the open project has no name; the name is reported as the document and its
     /// extension-stripped form as the group.

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+
+namespace Example
+{
+	/// <summary>
+	/// example [Setting=Value ...] command [arguments]: loads the plug-ins as the host would and runs one command.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			var settings = args.TakeWhile(x => x.Contains('=')).Select(x => x.Split('=', 2)).ToDictionary(x => x[0], x => x[1], StringComparer.OrdinalIgnoreCase);
+			var command = args.Skip(settings.Count).ToArray();
+			if (command.Length == 0)
+			{
+				Console.Error.WriteLine("usage: example [Setting=Value ...] plugins | document <process name> <window title> [product major version] [process id]");
+				return 2;
+			}
+			var dataDir = Path.GetFullPath(settings.GetValueOrDefault("DataDir") ?? "data");
+			using var host = new PluginHost(dataDir);
+			switch (command[0])
+			{
+				case "plugins":
+					foreach (var retriever in host.DocumentRetrievers)
+					{
+						var attribute = retriever.GetType().GetCustomAttribute<DocumentRetreiverAttribute>();
+						Console.WriteLine($"document retriever: {retriever.GetType().FullName} (call order {attribute?.CallOrder}, cache {attribute?.DocumentCacheOption})");
+					}
+					return 0;
+				case "document" when command.Length >= 3:
+					var application = new ApplicationInfo
+					{
+						ProcessName = command[1],
+						WindowTitle = command[2],
+						ProductMajorPart = command.Length > 3 ? int.Parse(command[3]) : null,
+						ProcessId = command.Length > 4 ? int.Parse(command[4]) : null,
+					};
+					foreach (var (retriever, document, error) in host.FindDocuments(application))
+					{
+						if (error != null)
+							Console.WriteLine($"{retriever} failed: {error.GetType().Name}: {error.Message}");
+						else if (document != null)
+							Console.WriteLine($"{retriever}: {document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+					}
+					return 0;
+				default:
+					Console.Error.WriteLine($"unknown command or missing arguments: {string.Join(' ', command)}");
+					return 2;
+			}
+		}
+	}
+}

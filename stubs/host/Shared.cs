@@ -1,0 +1,60 @@
+// Stand-in for the host's shared helpers: read-only dictionary, string helpers and the log.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Finkit.ManicTime.Shared
+{
+	public class ReadOnlyDictionary<TKey, TValue> : System.Collections.ObjectModel.ReadOnlyDictionary<TKey, TValue> where TKey : notnull
+	{
+		public static new readonly ReadOnlyDictionary<TKey, TValue> Empty = new(new Dictionary<TKey, TValue>());
+
+		public ReadOnlyDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary)
+		{
+		}
+	}
+}
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+	public static class CollectionHelper
+	{
+		public static ReadOnlyDictionary<TKey, TValue> ToReadOnlyDictionary<TSource, TKey, TValue>(
+			this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, Func<TSource, TValue> valueSelector) where TKey : notnull
+		{
+			return new ReadOnlyDictionary<TKey, TValue>(source.ToDictionary(keySelector, valueSelector));
+		}
+	}
+
+	public static class StringHelper
+	{
+		public static bool IsAnyOfIgnoringCase(this string text, params string[] values)
+		{
+			return values.Any(x => string.Equals(text, x, StringComparison.OrdinalIgnoreCase));
+		}
+	}
+}
+
+namespace Finkit.ManicTime.Shared.Logging
+{
+	/// <summary>
+	/// The host's log; here it writes to standard error.
+	/// </summary>
+	public static class ApplicationLog
+	{
+		public static void WriteInfo(string message, params object[] args)
+		{
+			Console.Error.WriteLine("INFO " + (args.Length == 0 ? message : string.Format(message, args)));
+		}
+
+		public static void WriteError(string message, params object[] args)
+		{
+			Console.Error.WriteLine("ERROR " + (args.Length == 0 ? message : string.Format(message, args)));
+		}
+
+		public static void WriteError(Exception exception)
+		{
+			Console.Error.WriteLine("ERROR " + exception);
+		}
+	}
+}
