@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
@@ -21,14 +22,19 @@ namespace Example
 			"Plugins.BluebeamRevu",
 			"Plugins.AutoDeskInventor",
 			"Plugins.MsProject",
+			"Plugins.CustomTitle",
 		};
 
 		private readonly ServiceProvider _provider;
 		private readonly List<object> _plugins = new();
 
-		public PluginHost(string dataDir)
+		public PluginHost(IDictionary<string, string> settings)
 		{
+			var dataDir = Path.GetFullPath(settings.TryGetValue("DataDir", out var dir) ? dir : "data");
+			Settings = new GlobalAppSettings(settings);
+			Settings.Set("DataDir", dataDir);
 			var services = new ServiceCollection();
+			services.AddSingleton(Settings);
 			var contexts = new Dictionary<Assembly, PluginContext>();
 			foreach (var assembly in PluginAssemblies.Select(Assembly.Load))
 			{
@@ -51,6 +57,8 @@ namespace Example
 		}
 
 		public IServiceProvider Services => _provider;
+
+		public GlobalAppSettings Settings { get; }
 
 		/// <summary>
 		/// Every registered document retriever, in the order the tracker calls them.

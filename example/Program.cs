@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -21,8 +20,7 @@ namespace Example
 				Console.Error.WriteLine("usage: example [Setting=Value ...] plugins | document <process name> <window title> [product major version] [process id]");
 				return 2;
 			}
-			var dataDir = Path.GetFullPath(settings.GetValueOrDefault("DataDir") ?? "data");
-			using var host = new PluginHost(dataDir);
+			using var host = new PluginHost(settings);
 			switch (command[0])
 			{
 				case "plugins":

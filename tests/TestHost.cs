@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
@@ -28,7 +29,9 @@ namespace Tests
 
 		public string DataDir => Path.Combine(Root, "data");
 
-		public PluginHost Host => _host ??= new PluginHost(DataDir);
+		public Dictionary<string, string> Settings { get; } = new();
+
+		public PluginHost Host => _host ??= new PluginHost(new Dictionary<string, string>(Settings) { ["DataDir"] = DataDir });
 
 		public DocumentInfo? Document(string processName, string title, int? majorPart = null, int? processId = null)
 		{

@@ -4,7 +4,6 @@ using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
 using JumpList;
-using ManicTime.Client.Tracker;
 
 namespace Plugins.CustomTitle;
 

@@ -1,5 +1,6 @@
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
+using JumpList;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System;
 using System.IO;

@@ -58,3 +58,30 @@ namespace Finkit.ManicTime.Shared.Logging
 		}
 	}
 }
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+	public static class IOHelper
+	{
+		private const int Attempts = 3;
+
+		/// <summary>
+		/// Runs a file action, trying again a few times when the file is busy.
+		/// </summary>
+		public static void PerformIOActionWithRetry(Action action)
+		{
+			for (int attempt = 1; ; attempt++)
+			{
+				try
+				{
+					action();
+					return;
+				}
+				catch (System.IO.IOException) when (attempt < Attempts)
+				{
+					System.Threading.Thread.Sleep(100 * attempt);
+				}
+			}
+		}
+	}
+}
