@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Example;
+using Finkit.ManicTime.Plugins.Timelines;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +20,7 @@ namespace Tests
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "plugin-tests-" + Guid.NewGuid().ToString("N"));
 		private readonly string? _previousAppData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 		private PluginHost? _host;
+		private CalendarServer.CalendarServer? _server;
 
 		public TestHost()
 		{
@@ -40,8 +43,28 @@ namespace Tests
 			return answers.Select(x => x.Document).SingleOrDefault(x => x != null);
 		}
 
+		/// <summary>
+		/// Starts the calendar stand-in on a free port of this machine and points the plug-ins at it.
+		/// </summary>
+		public void StartCalendarServer(JObject data)
+		{
+			_server = new CalendarServer.CalendarServer(data);
+			Environment.SetEnvironmentVariable("OFFICE365_CALENDAR_URL", _server.Address);
+		}
+
+		/// <summary>
+		/// Loads a timeline from a file, as the example does.
+		/// </summary>
+		public Timeline Timeline(string type, JObject properties, string? key = null)
+		{
+			var file = Path.Combine(Root, Guid.NewGuid().ToString("N") + ".json");
+			File.WriteAllText(file, new JObject { ["type"] = type, ["key"] = key, ["properties"] = properties }.ToString());
+			return Host.LoadTimeline(file);
+		}
+
 		public void Dispose()
 		{
+			_server?.Dispose();
 			_host?.Dispose();
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousAppData);
 			Directory.Delete(Root, true);

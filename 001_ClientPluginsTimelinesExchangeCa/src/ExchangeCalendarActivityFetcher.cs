@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
@@ -6,6 +7,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -34,16 +36,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             // One group is created per call and shared by every activity it yields.
             var group = timelineEntityFactory.Create<Group>(timeline);
-            // The query range comes from the global settings, not from startDate and endDate, and
-            // query and matchAdditionalData are not applied, so every loaded event is returned.
-            foreach (var office365Event in office365CalenderService.LoadEvents(iIpe, globalAppSettings.ActivityQueryBeginingSeconds, globalAppSettings.ActivityQueryEndSeconds))
+            var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeCalendarTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+            var dayStartShift = globalAppSettings.DayStartShift;
+            // Walks days from endDate down to startDate, newest day first; query and
+            // matchAdditionalData are not applied, so every loaded event is returned.
+            for (var date = endDate; date >= startDate; date--)
             {
-                var activity = timelineEntityFactory.Create<Activity>(timeline);
-                activity.Begin = office365Event.Start;
-                activity.End = office365Event.End;
-                activity.Group = group;
-                activity.Title = office365Event.Subject;
-                yield return activity;
+                foreach (var activity in ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, () => group,
+                    () => timelineEntityFactory.Create<Activity>(timeline),
+                    date.AsStartDateTime(dayStartShift), (date + 1).AsStartDateTime(dayStartShift),
+                    office365CalenderService, iIpe.DecryptPassword, dayStartShift).OrderByDescending(a => a.EndTime))
+                {
+                    yield return activity;
+                }
             }
         }
     }

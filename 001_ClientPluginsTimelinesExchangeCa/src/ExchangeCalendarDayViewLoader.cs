@@ -42,25 +42,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     // Throws on an empty dictionary; the catch then reports that exception through
                     // the callback.
-                    var group = timelineEntityFactory.Create<Group>(timelinesWithTimestamps.Keys.First());
+                    var timeline = (ExchangeCalendarTimeline)timelinesWithTimestamps.Keys.First();
+                    var group = timelineEntityFactory.Create<Group>(timeline);
 
                     var activities = new List<Activity>();
 
                     // Falls back to DayStartShift.Empty when the settings are null.
                     var dayStartShift = globalAppSettings?.DayStartShift ?? DayStartShift.Empty;
 
-                    // The query range comes from the settings rather than fromLocalTime and
-                    // toLocalTime.
-                    foreach (var office365Event in office365CalenderService.LoadEvents(iIpe, globalAppSettings.ActivityQueryBeginingSeconds, globalAppSettings.ActivityQueryEndSeconds))
-                    {
-                        var activity = timelineEntityFactory.Create<Activity>(timelinesWithTimestamps.Keys.First());
-                        activity.Begin = office365Event.Start;
-                        activity.End = office365Event.End;
-                        activity.Group = group;
-                        activity.Title = office365Event.Subject;
+                    // The timeline's stored token is loaded first, so the service uses it instead
+                    // of asking for a sign-in.
+                    if (timeline.AccessToken != null)
+                        credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
 
-                        activities.Add(activity);
-                    }
+                    activities.AddRange(ExchangeCalendarImporter.GetEvents(timeline, () => group,
+                        () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime,
+                        office365CalenderService, iIpe.DecryptPassword, dayStartShift));
 
                     // Every timeline gets its own array copy of the same activity list, and no
                     // folders.

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

@@ -23,6 +23,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		readonly TimelinesMessageClient _timelinesMessageClient;
 
 		/// <summary>
+		/// The calendar service's address; the OFFICE365_CALENDAR_URL environment variable points it
+		/// elsewhere, such as a stand-in on this machine.
+		/// </summary>
+		static string CalendarApiAddress => Environment.GetEnvironmentVariable("OFFICE365_CALENDAR_URL") ?? "https://outlook.office.com/api/v2.0";
+
+		/// <summary>
 		/// Creates new Office 365 service for a specific authentication and token data.
 		/// </summary>
 		public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
@@ -44,7 +50,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			client.DefaultRequestHeaders.Authorization = authHeader;
 			// Asks the service to return event times in UTC, matching the UTC range sent.
 			client.DefaultRequestHeaders.Add("prefer", "outlook.timezone=\"UTC\"");
-			using HttpResponseMessage response = await client.GetAsync($"https://outlook.office.com/api/v2.0/me/calendarview?startdatetime={from:s}&enddatetime={to:s}&$top=5000").ConfigureAwait(false);
+			using HttpResponseMessage response = await client.GetAsync($"{CalendarApiAddress}/me/calendarview?startdatetime={from:s}&enddatetime={to:s}&$top=5000").ConfigureAwait(false);
 			var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 			if ( !response.IsSuccessStatusCode )
 			{
@@ -70,7 +76,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 				}
 				else
 				{
-					await _authentication.RefreshTokenSilentlyAsync().ConfigureAwait(false);
+					await _authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
 				}
 				// Only when a timeline is given are renewed tokens saved back; without one they
 				// stay in memory only.

@@ -32,6 +32,8 @@ namespace Finkit.ManicTime.Shared.AppSettings
 			_values = new Dictionary<string, string>(values, StringComparer.OrdinalIgnoreCase);
 		}
 
+		public Time.DayStartShift DayStartShift => DayStartShifting.DayStartShiftExtensions.GetDayStartShift(GetSnapshot());
+
 		public IGlobalAppSettingsSnapshot GetSnapshot()
 		{
 			lock (_syncRoot)

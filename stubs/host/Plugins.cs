@@ -19,14 +19,33 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 	/// </summary>
 	public class PluginContext
 	{
-		public PluginContext(string assemblyDir, string contentDir)
+		public PluginContext(string name, string assemblyDir, string contentDir)
 		{
 			AssemblyDir = assemblyDir;
 			ContentDir = contentDir;
+			Spec = new PluginSpec(name);
 		}
+
+		public PluginSpec Spec { get; }
 
 		public string AssemblyDir { get; }
 
 		public string ContentDir { get; }
+	}
+}
+
+namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
+{
+	/// <summary>
+	/// Names the plug-in that registers a type.
+	/// </summary>
+	public class PluginSpec
+	{
+		public PluginSpec(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; }
 	}
 }

@@ -85,3 +85,36 @@ namespace Finkit.ManicTime.Shared.Helpers
 		}
 	}
 }
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+	public static class ColorHelper
+	{
+		/// <summary>
+		/// Packs a colour as 0xRRGGBB.
+		/// </summary>
+		public static int RgbValuesToColor(byte red, byte green, byte blue) => (red << 16) | (green << 8) | blue;
+	}
+
+	public static class ThreadHelper
+	{
+		public static void QueueUserWorkItem(Action action) => System.Threading.ThreadPool.QueueUserWorkItem(_ => action());
+	}
+
+	public static class DateTimeFormatHelper
+	{
+		public static string FormatIso8601(this DateTimeOffset time) => time.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+	}
+}
+
+namespace Finkit.ManicTime.Shared.Json
+{
+	public static class JsonSettings
+	{
+		public static readonly Newtonsoft.Json.JsonSerializerSettings Default = new()
+		{
+			DateParseHandling = Newtonsoft.Json.DateParseHandling.DateTime,
+			DateTimeZoneHandling = Newtonsoft.Json.DateTimeZoneHandling.RoundtripKind,
+		};
+	}
+}

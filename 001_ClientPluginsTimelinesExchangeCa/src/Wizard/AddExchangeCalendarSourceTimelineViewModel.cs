@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using ClientPlugins.Timelines.ExchangeCalendar.Wizard.Controls.TargetGroup;
-using ClientPlugins.Timelines.ExchangeCalendar.Wizard.Controls.TargetTimeline;
 using Finkit.ManicTime.Client.Main.Views;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common.Core;
