@@ -36,6 +36,7 @@ namespace Example
 			"Plugins.MsProject",
 			"Plugins.CustomTitle",
 			"ClientPlugins.Timelines.ExchangeCalendar",
+			"ClientPlugins.Timelines.GoogleCalendar",
 		};
 
 		private readonly ServiceProvider _provider;

@@ -50,6 +50,7 @@ namespace Tests
 		{
 			_server = new CalendarServer.CalendarServer(data);
 			Environment.SetEnvironmentVariable("OFFICE365_CALENDAR_URL", _server.Address);
+			Environment.SetEnvironmentVariable("GOOGLE_CALENDAR_URL", _server.Address);
 		}
 
 		/// <summary>

@@ -1,4 +1,4 @@
-using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using Finkit.ManicTime.Common.IO;
 using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.GoogleCalendar

@@ -13,8 +13,9 @@ using Newtonsoft.Json.Linq;
 namespace CalendarServer
 {
 	/// <summary>
-	/// Answers the calendar-view request with the events of the data file that overlap the range
-	/// asked. A request whose bearer token isn't the file's accessToken is refused.
+	/// Answers the Office 365 calendar-view request and the Google Calendar requests (colours,
+	/// calendar list, a calendar's events) from the data file, giving the events that overlap the
+	/// range asked. A request whose bearer token isn't the file's accessToken is refused.
 	/// </summary>
 	public sealed class CalendarServer : IDisposable
 	{
@@ -80,8 +81,31 @@ namespace CalendarServer
 					.Where(x => Time((string?)x["start"]!["dateTime"]) < to && Time((string?)x["end"]!["dateTime"]) > from);
 				return (200, new JObject { ["value"] = new JArray(events) });
 			}
+			var google = (JObject?)_data["google"] ?? new JObject();
+			var calendars = (JArray?)google["calendars"] ?? new JArray();
+			if (path.EndsWith("/calendar/v3/colors"))
+				return (200, new JObject { ["calendar"] = google["colors"] });
+			if (path.EndsWith("/calendar/v3/users/me/calendarList"))
+				return (200, new JObject { ["items"] = new JArray(calendars.Select(x => new JObject(((JObject)x).Properties().Where(p => p.Name != "events")))) });
+			var parts = path.Split('/');
+			if (parts.Length >= 3 && parts[^1] == "events" && parts[^3] == "calendars")
+			{
+				var calendar = calendars.FirstOrDefault(x => (string?)x["id"] == Uri.UnescapeDataString(parts[^2]));
+				if (calendar == null)
+					return (404, new JObject { ["error"] = "No calendar " + parts[^2] });
+				var from = Time(request.QueryString["timeMin"]);
+				var to = Time(request.QueryString["timeMax"]);
+				var events = ((JArray?)calendar["events"] ?? new JArray())
+					.Where(x => GoogleTime(x["start"]!) < to && GoogleTime(x["end"]!) > from);
+				return (200, new JObject { ["items"] = new JArray(events) });
+			}
 			return (404, new JObject { ["error"] = "No route " + path });
 		}
+
+		/// <summary>
+		/// A Google event time: a time, or for an all-day event a date.
+		/// </summary>
+		private static DateTime GoogleTime(JToken time) => Time((string?)time["dateTime"] ?? (string?)time["date"]);
 
 		private static DateTime Time(string? text) => DateTime.Parse(text!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 

@@ -96,6 +96,15 @@ namespace Finkit.ManicTime.Shared.Helpers
 		public static int RgbValuesToColor(byte red, byte green, byte blue) => (red << 16) | (green << 8) | blue;
 	}
 
+	public static class EnumerableHelper
+	{
+		public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+		{
+			foreach (var item in items)
+				action(item);
+		}
+	}
+
 	public static class ThreadHelper
 	{
 		public static void QueueUserWorkItem(Action action) => System.Threading.ThreadPool.QueueUserWorkItem(_ => action());
@@ -116,5 +125,21 @@ namespace Finkit.ManicTime.Shared.Json
 			DateParseHandling = Newtonsoft.Json.DateParseHandling.DateTime,
 			DateTimeZoneHandling = Newtonsoft.Json.DateTimeZoneHandling.RoundtripKind,
 		};
+	}
+}
+
+namespace ManicTime.Api.Helpers
+{
+	public static class ColorTextHelper
+	{
+		/// <summary>
+		/// A "#rrggbb" colour packed as 0xRRGGBB.
+		/// </summary>
+		public static int ToRgb(this string color) => int.Parse(color.TrimStart('#'), System.Globalization.NumberStyles.HexNumber);
+
+		/// <summary>
+		/// A "#rrggbb" colour packed as 0xAARRGGBB, opaque.
+		/// </summary>
+		public static int ToArgb(this string color) => unchecked((int)0xFF000000) | color.ToRgb();
 	}
 }

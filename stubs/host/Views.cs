@@ -11,6 +11,7 @@ namespace Finkit.ManicTime.Client.Views
 	public static class WebTopics
 	{
 		public const string HelpAddExchangeTimeline = nameof(HelpAddExchangeTimeline);
+		public const string HelpAddGoogleTimeline = nameof(HelpAddGoogleTimeline);
 	}
 
 	public enum MessageButtons

@@ -239,10 +239,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				if (credential == null)
 					return false;
 
-				googleCalendarTimeline = (GoogleCalendarTimeline)factory.Create(EntityProperties.Timeline.TypeNames.GoogleCalendarTimeline, "");
+				googleCalendarTimeline = (GoogleCalendarTimeline)factory.Create(GoogleCalendarPlugin.TimelineTypeName, "");
 				googleCalendarTimeline.TimelineKey = newTimelineKey;
 				googleCalendarTimeline.SourceAddress = "";
-				googleCalendarTimeline.SourceTypeName = EntityProperties.Timeline.TypeNames.GoogleCalendarTimeline;
+				googleCalendarTimeline.SourceTypeName = GoogleCalendarPlugin.TimelineTypeName;
 			}
 			else
 				googleCalendarTimeline = (GoogleCalendarTimeline)base.State.EditedTimeline;
