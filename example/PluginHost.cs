@@ -37,6 +37,7 @@ namespace Example
 			"Plugins.CustomTitle",
 			"ClientPlugins.Timelines.ExchangeCalendar",
 			"ClientPlugins.Timelines.GoogleCalendar",
+			"ClientPlugins.Timelines.OutlookCalendar",
 		};
 
 		private readonly ServiceProvider _provider;

@@ -1,7 +1,6 @@
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.Environment;
 using System;
 using System.Collections.Generic;
 

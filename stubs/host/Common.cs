@@ -38,6 +38,12 @@ namespace Finkit.ManicTime.Common.Localization
 
 		public string this[string key] => key;
 	}
+
+	public static class TranslationKeys
+	{
+		public const string MonitoredPageName = nameof(MonitoredPageName);
+		public const string CalendarImportStandard = nameof(CalendarImportStandard);
+	}
 }
 
 namespace Finkit.ManicTime.Common.Core

@@ -43,6 +43,11 @@ namespace Finkit.ManicTime.Shared.DayStartShifting
 		public static DateTime ToDateTime(int date) => new(date * TimeSpan.TicksPerDay);
 	}
 
+	public static class WindowsDayStartShiftHelper
+	{
+		public static DateTime AsStartDateTime(int date, TimeSpan dayStartShift) => date.AsStartDateTime(dayStartShift);
+	}
+
 	public static class DayStartShiftExtensions
 	{
 		public static DayStartShift GetDayStartShift(this IGlobalAppSettingsSnapshot snapshot)

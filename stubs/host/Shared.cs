@@ -105,6 +105,18 @@ namespace Finkit.ManicTime.Shared.Helpers
 		}
 	}
 
+	public static class RandomColorGenerator
+	{
+		/// <summary>
+		/// A colour picked by the text's hash: the same text always gives the same colour.
+		/// </summary>
+		public static int GetRandomColor(string text)
+		{
+			var hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text ?? ""));
+			return ColorHelper.RgbValuesToColor(hash[0], hash[1], hash[2]);
+		}
+	}
+
 	public static class ThreadHelper
 	{
 		public static void QueueUserWorkItem(Action action) => System.Threading.ThreadPool.QueueUserWorkItem(_ => action());

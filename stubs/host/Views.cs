@@ -12,6 +12,7 @@ namespace Finkit.ManicTime.Client.Views
 	{
 		public const string HelpAddExchangeTimeline = nameof(HelpAddExchangeTimeline);
 		public const string HelpAddGoogleTimeline = nameof(HelpAddGoogleTimeline);
+		public const string HelpAddOutlookTimeline = nameof(HelpAddOutlookTimeline);
 	}
 
 	public enum MessageButtons

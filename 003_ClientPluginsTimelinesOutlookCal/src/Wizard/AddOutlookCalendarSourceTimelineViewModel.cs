@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
-using Finkit.ManicTime.Client.ViewModels;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
-using Finkit.ManicTime.Common.Gui;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.DayStartShifting;
@@ -131,7 +129,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             _globalAppSettings = globalAppSettings;
             Name = Translation.Current[TranslationKeys.MonitoredPageName];
             Title = Translation.Current[TranslationKeys.MonitoredPageName];
-            UpdateInterval = OutlookPluginService.DefaultUpdateIntervalInSeconds.ToString();
+            UpdateInterval = OutlookCalendarPlugin.DefaultUpdateIntervalInSeconds.ToString();
             HelpTopic = WebTopics.HelpAddOutlookTimeline;
             UseCategories = true;
         }
@@ -181,7 +179,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // This is why the int.Parse calls further down only ever see text that parsed as
                 // an int.
                 if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out var updateInterval))
-                    UpdateInterval = OutlookPluginService.DefaultUpdateIntervalInSeconds.ToString();
+                    UpdateInterval = OutlookCalendarPlugin.DefaultUpdateIntervalInSeconds.ToString();
 
                 if (!ValidateConnection())
                 {
@@ -223,8 +221,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 {
                     // The factory result is cast to OutlookCalendarTimeline. The cast only
                     // succeeds if the plugin name resolves to that type.
-                    var timeline = (OutlookCalendarTimeline)_timelineFactory.Create(OutlookPluginService.PluginName, OutlookPluginService.PluginName);
-                    timeline.SourceTypeName = OutlookPluginService.PluginName;
+                    var timeline = (OutlookCalendarTimeline)_timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.TimelineTypeName);
+                    timeline.SourceTypeName = OutlookCalendarPlugin.TimelineTypeName;
                     timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[TranslationKeys.CalendarImportStandard] : Title;
                     // The 120 fallback only applies to an empty string. CanMoveToNextPage has
                     // already replaced an empty value with the default, so that default is what
