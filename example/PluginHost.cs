@@ -50,7 +50,6 @@ namespace Example
 			Settings.Set("DataDir", dataDir);
 			var services = new ServiceCollection();
 			services.AddSingleton(Settings);
-			services.AddSingleton(Registry);
 			services.AddSingleton<ISourceTypeRegistry>(Registry);
 			services.AddSingleton<ITimelineTypeRegistry>(Registry);
 			var timelineFactory = new TimelineFactory(Registry);
@@ -59,14 +58,15 @@ namespace Example
 			services.AddSingleton<ITranslator, Translator>();
 			services.AddSingleton<TimelinesMessageClient>();
 			services.AddSingleton<IPE, PlainPasswords>();
-			var contexts = new Dictionary<Assembly, PluginContext>();
+			var plugins = new List<(Type[] Types, PluginContext Context)>();
 			foreach (var assembly in PluginAssemblies.Select(Assembly.Load))
 			{
 				var name = assembly.GetName().Name!;
 				var context = new PluginContext(name, Path.GetDirectoryName(assembly.Location)!, Path.Combine(dataDir, "Plugins", name, "Content"));
 				Directory.CreateDirectory(context.ContentDir);
-				contexts.Add(assembly, context);
-				foreach (var type in LoadableTypes(assembly).Where(x => typeof(IServiceConfigurator).IsAssignableFrom(x) && !x.IsAbstract))
+				var types = LoadableTypes(assembly);
+				plugins.Add((types, context));
+				foreach (var type in types.Where(x => typeof(IServiceConfigurator).IsAssignableFrom(x) && !x.IsAbstract))
 				{
 					var configurator = type.GetConstructor(new[] { typeof(PluginContext) }) is { } withContext
 						? withContext.Invoke(new object[] { context })
@@ -75,12 +75,10 @@ namespace Example
 				}
 			}
 			_provider = services.BuildServiceProvider();
-			foreach (var (assembly, context) in contexts)
-				foreach (var type in LoadableTypes(assembly).Where(x => x.GetCustomAttribute<PluginAttribute>() != null))
+			foreach (var (types, context) in plugins)
+				foreach (var type in types.Where(x => x.GetCustomAttribute<PluginAttribute>() != null))
 					_plugins.Add(CreatePlugin(type, context));
 		}
-
-		public IServiceProvider Services => _provider;
 
 		public GlobalAppSettings Settings { get; }
 
@@ -159,7 +157,7 @@ namespace Example
 				.Enumerate(timeline, DateTimeHelper.FromUnshiftedDateTime(from), DateTimeHelper.FromUnshiftedDateTime(to), null!, false);
 		}
 
-		private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+		private static Type[] LoadableTypes(Assembly assembly)
 		{
 			try
 			{
@@ -168,7 +166,7 @@ namespace Example
 			catch (ReflectionTypeLoadException ex)
 			{
 				// Views need the Windows desktop runtime, which this OS lacks; the other types load.
-				return ex.Types.Where(x => x != null)!;
+				return ex.Types.Where(x => x != null).ToArray()!;
 			}
 		}
 
