@@ -62,6 +62,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RulesFileWithOtherLineEndingsThanThePlatformsKeepsEveryRule()
+		{
+			using var test = new TestHost();
+			WriteLocalRules(test, string.Join(Environment.NewLine == "\n" ? "\r" : "\n", "editor\t^(.+) - Other$", "editor\t^(.+) - Editor$"));
+
+			Assert.Equal("report.txt", test.Document("editor", "report.txt - Editor")!.DocumentGroupName);
+		}
+
+		[Fact]
 		public void AnswerIsCachedForItsApplicationRecordOnly()
 		{
 			using var test = new TestHost();

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Plugins.Timelines;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -86,6 +90,26 @@ namespace Tests
 			Assert.Equal(("home calendar", 0x7ae7bf, false), (holiday.Group.DisplayName, holiday.Group.Color, holiday.IsActive));
 			Assert.Equal((new DateTime(2026, 12, 15), new DateTime(2026, 12, 16)), (holiday.StartTime, holiday.EndTime));
 			Assert.Empty(dayAfter);
+		}
+
+		[Fact]
+		public void EditingTimelineWhoseTokenIsRefusedShowsTheError()
+		{
+			using var test = Start();
+			var content = Path.Combine(test.DataDir, "Plugins", "ClientPlugins.Timelines.GoogleCalendar", "Content");
+			File.WriteAllText(Path.Combine(content, "Google.Apis.Auth.OAuth2.Responses.TokenResponse-stale-key"),
+				new JObject { ["access_token"] = "revoked-token", ["token_type"] = "Bearer", ["expires_in"] = 3153600000L, ["IssuedUtc"] = DateTime.UtcNow }.ToString());
+			var wizard = (AddGoogleCalendarTimelineViewModel)test.Host.Registry.AddTimelineViewModelFactories["ManicTime/GoogleCalendar"]();
+			wizard.State = new TimelineEditorWizardState { EditedTimeline = test.Timeline("ManicTime/GoogleCalendar", new JObject(), "stale-key") };
+
+			wizard.OnViewLoaded(false);
+
+			var watch = Stopwatch.StartNew();
+			while (wizard.Error == null && watch.Elapsed < TimeSpan.FromSeconds(10))
+				Thread.Sleep(100);
+			Assert.NotNull(wizard.Error);
+			Assert.False(wizard.ConnectionSuccessful);
+			Assert.False(wizard.CalendarListVisible);
 		}
 
 		[Fact]

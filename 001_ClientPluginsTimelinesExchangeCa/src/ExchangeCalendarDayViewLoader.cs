@@ -38,6 +38,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // exactly once on success or failure.
             ThreadHelper.QueueUserWorkItem(() =>
             {
+                Dictionary<Timeline, DayViewLoadResult> results;
                 try
                 {
                     // Throws on an empty dictionary; the catch then reports that exception through
@@ -61,14 +62,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     // Every timeline gets its own array copy of the same activity list, and no
                     // folders.
-                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(k => k, v => new DayViewLoadResult(activities.ToArray(), new Folder[0], null)), null);
+                    results = timelinesWithTimestamps.Keys.ToDictionary(k => k, v => new DayViewLoadResult(activities.ToArray(), new Folder[0], null));
                 }
                 catch (Exception ex)
                 {
                     // On failure each timeline maps to a null result, and the exception is passed
                     // alongside so the view can show it.
                     onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(k => k, v => (DayViewLoadResult) null), ex);
+                    return;
                 }
+                onLoadComplete(results, null);
             });
         }
     }

@@ -59,11 +59,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             sourceTypeRegistry.RegisterAddTimelineViewModelFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
                 createAddExchangeCalendarSourceTimelineViewModel);
 
-            // Both the translated title callback and the description callback use the same
-            // description key.
+            // The title is the plug-in's name; the description has its own key.
             sourceTypeRegistry.RegisterSourceType(new SourceType(
                 ExchangeCalendarLoaderPluginConstants.SourceTypeName,
-                () => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description"), 1)
+                () => translator.GetTranslation(ExchangeCalendarPluginNameKey), 1)
                 .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                 .WithIcon32Path("/ClientPlugins.Timelines.ExchangeCalendar;component/Images/exchangeCalendar32.png")
                 .WithGetDescription(() =>

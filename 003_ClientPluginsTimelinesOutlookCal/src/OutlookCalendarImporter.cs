@@ -205,6 +205,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         outlookItem = outlookFilteredItems.GetType().InvokeMember("GetNext", System.Reflection.BindingFlags.InvokeMethod, null, outlookFilteredItems, null);
                     }
 
+                    Marshal.ReleaseComObject(outlookFilteredItems);
                     Marshal.ReleaseComObject(outlookItems);
                     Marshal.ReleaseComObject(outlookItemsFolder);
                 }
@@ -266,7 +267,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                     // The value compared with OlAppointmentItem decides both whether a folder is
                     // listed and whether it is descended into.
-                    var folderItemType = (int)comOutlookFolder.GetType().InvokeMember("ShowAsOutlookAB", System.Reflection.BindingFlags.GetProperty, null, comOutlookFolder, new object[] { });
+                    var folderItemType = (int)comOutlookFolder.GetType().InvokeMember("DefaultItemType", System.Reflection.BindingFlags.GetProperty, null, comOutlookFolder, new object[] { });
 
                     var folderName = comOutlookFolder.GetType().InvokeMember("Name", System.Reflection.BindingFlags.GetProperty, null, comOutlookFolder, new object[] { });
 

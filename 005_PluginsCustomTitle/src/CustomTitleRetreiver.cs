@@ -274,9 +274,8 @@ namespace Plugins.CustomTitle
                     if (File.Exists(filePath))
                         rulesText = File.ReadAllText(filePath, Encoding.UTF8);
                 });
-                // Lines are split on Environment.NewLine only, so a file saved with different line
-                // endings than the platform's is read as one line.
-                var lines = rulesText.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                // Lines end with a carriage return, a line feed or both, whatever the platform.
+                var lines = rulesText.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 // A line is kept only if it does not start with ';' and has a tab after its first
                 // character, so split always has at least two columns.
                 var rules = lines

@@ -319,15 +319,16 @@ namespace Plugins.CustomTitle
         /// </summary>
         private void OnRenamed(object sender, System.IO.RenamedEventArgs e)
         {
-            // Three cases count as a change: the file's folder was renamed away and the file
+            // Four cases count as a change: the file's folder was renamed away and the file
             // exists under the new name, another folder was renamed to the file's folder name and
-            // holds the file, or the file itself was renamed away. Renaming another file onto this
-            // name is not matched here.
+            // holds the file, the file itself was renamed away, or another file was renamed onto
+            // it.
             if ((string.Compare(e.OldFullPath, this.directoryPath, System.StringComparison.OrdinalIgnoreCase) == 0
                     && System.IO.File.Exists(System.IO.Path.Combine(e.FullPath, this.fileName)))
                 || (string.Compare(e.FullPath, this.directoryPath, System.StringComparison.OrdinalIgnoreCase) == 0
                     && System.IO.File.Exists(System.IO.Path.Combine(e.FullPath, this.fileName)))
-                || string.Compare(e.OldFullPath, this.filePath, System.StringComparison.OrdinalIgnoreCase) == 0)
+                || string.Compare(e.OldFullPath, this.filePath, System.StringComparison.OrdinalIgnoreCase) == 0
+                || string.Compare(e.FullPath, this.filePath, System.StringComparison.OrdinalIgnoreCase) == 0)
             {
                 this.OnChanged();
             }

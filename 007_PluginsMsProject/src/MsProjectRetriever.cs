@@ -38,10 +38,11 @@ public class MsProjectRetriever : DocumentRetreiverBase
     private DocumentInfo GetDocInfo()
     {
         object obj = null;
+        object activeProject = null;
         try
         {
             obj = MarshalEx.GetActiveObject("MSProject.Application");
-            dynamic activeProject = obj.GetType().InvokeMember("ActiveProject", BindingFlags.GetProperty, null, obj, null);
+            activeProject = obj.GetType().InvokeMember("ActiveProject", BindingFlags.GetProperty, null, obj, null);
             dynamic projectName = activeProject.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, activeProject, null);
 
             if (string.IsNullOrEmpty(projectName))
@@ -57,8 +58,8 @@ public class MsProjectRetriever : DocumentRetreiverBase
         }
         finally
         {
-            // Only the application object is released here; activeProject is not passed to
-            // ReleaseComObject.
+            if (activeProject != null)
+                Marshal.ReleaseComObject(activeProject);
             if (obj != null)
                 Marshal.ReleaseComObject(obj);
         }

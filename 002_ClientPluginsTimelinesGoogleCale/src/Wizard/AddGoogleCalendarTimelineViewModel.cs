@@ -157,7 +157,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			if (!isNewTimeline)
 			{
 				Title = string.IsNullOrEmpty(base.State.EditedTimeline.DisplayName) ? Translation.Current["GoogleCalendarTimeline"] : base.State.EditedTimeline.DisplayName;
-				await RefreshCalendarListVisibleAsync();
+				try
+				{
+					await RefreshCalendarListVisibleAsync();
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
 			}
 			// Authorization is offered only for new timelines; an edited one keeps its key and
 			// credentials.
@@ -189,16 +196,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				cancellationSource = null;
 			}
 
-			// Runs even after a failed or cancelled authorization, so a load error here replaces
-			// the earlier Error.
-			try
-			{
-				await RefreshCalendarListVisibleAsync();
-			}
-			catch (Exception ex)
-			{
-				Error = ex;
-			}
+			// Runs only with a credential, so a failed or cancelled authorization starts no new
+			// sign-in and keeps its Error.
+			if (credential != null)
+				try
+				{
+					await RefreshCalendarListVisibleAsync();
+				}
+				catch (Exception ex)
+				{
+					Error = ex;
+				}
 			OnPropertyChanged("ConnectionSuccessful");
 			ConnectionStatusVisible = true;
 		}
@@ -250,8 +258,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			googleCalendarTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["GoogleCalendarTimeline"];
 			// Zero update interval is set for every timeline saved here.
 			googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(0);
-			// CalendarList must already be loaded; a null list throws here.
-			var checkedCalendars = CalendarList.Where(item => item.IsChecked).ToArray();
+			// A list that failed to load has no ticked calendar.
+			var checkedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(item => item.IsChecked).ToArray();
 			if (!checkedCalendars.Any())
 			{
 				// Message is a translation key, not display text.
