@@ -16,15 +16,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
         private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly IPE passwordEncryptor;
         private readonly GlobalAppSettings globalAppSettings;
 
-        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordEncryptor, GlobalAppSettings globalAppSettings)
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.office365CalenderService = office365CalenderService;
             this.credentials = credentials;
-            this.iIpe = iIpe;
+            this.passwordEncryptor = passwordEncryptor;
             this.globalAppSettings = globalAppSettings;
         }
 
@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 foreach (var activity in ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, () => group,
                     () => timelineEntityFactory.Create<Activity>(timeline),
                     date.AsStartDateTime(dayStartShift), (date + 1).AsStartDateTime(dayStartShift),
-                    office365CalenderService, iIpe.DecryptPassword, dayStartShift).OrderByDescending(a => a.EndTime))
+                    office365CalenderService, passwordEncryptor.DecryptPassword, dayStartShift).OrderByDescending(a => a.EndTime))
                 {
                     yield return activity;
                 }

@@ -19,15 +19,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
         private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly IPE passwordEncryptor;
         private readonly GlobalAppSettings globalAppSettings;
         
-        public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordEncryptor, GlobalAppSettings globalAppSettings)
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.office365CalenderService = office365CalenderService;
             this.credentials = credentials;
-            this.iIpe = iIpe;
+            this.passwordEncryptor = passwordEncryptor;
             this.globalAppSettings = globalAppSettings;
         }
 
@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     activities.AddRange(ExchangeCalendarImporter.GetEvents(timeline, () => group,
                         () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime,
-                        office365CalenderService, iIpe.DecryptPassword, dayStartShift));
+                        office365CalenderService, passwordEncryptor.DecryptPassword, dayStartShift));
 
                     // Every timeline gets its own array copy of the same activity list, and no
                     // folders.

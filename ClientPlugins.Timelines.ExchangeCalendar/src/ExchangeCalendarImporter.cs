@@ -61,7 +61,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             TimeSpan dayStartShift)
         {
             List<Activity> result;
-            Office365CalendarItem[] calendarItemsArr;
             int i;
             var group = getNewGroup();
             {
@@ -73,10 +72,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 group.SourceId = "ExchangeCalendar";
 
                 result = new List<Activity>();
-                calendarItemsArr = calendarItems;
-                for (i = 0; i < calendarItemsArr.Length; i++)
+                for (i = 0; i < calendarItems.Length; i++)
                 {
-                    var calendarItem = calendarItemsArr[i];
+                    var calendarItem = calendarItems[i];
                     // An all-day item is kept only when it starts exactly at the shifted start of
                     // the requested day, so neighbouring days' all-day events returned by the
                     // query are dropped.
@@ -131,7 +129,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             TimeSpan dayStartShift)
         {
             List<Activity> result;
-            Exchange365WS.CalendarItemType[] calendarItemsArr;
             int i;
             var group = getNewGroup();
             {
@@ -141,10 +138,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 group.SourceId = "ExchangeCalendar";
 
                 result = new List<Activity>();
-                calendarItemsArr = calendarItems;
-                for (i = 0; i < calendarItemsArr.Length; i++)
+                for (i = 0; i < calendarItems.Length; i++)
                 {
-                    var calendarItem = calendarItemsArr[i];
+                    var calendarItem = calendarItems[i];
                     // Here the item start is converted to local time before comparing with the
                     // shifted day start, unlike the other overload, which compares the raw start.
                     if (calendarItem.IsAllDayEvent && from.GetShiftedTime(dayStartShift) != calendarItem.Start.ToLocalTime())

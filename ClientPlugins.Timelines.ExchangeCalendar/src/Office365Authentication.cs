@@ -74,9 +74,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 				if( shouldAuthenticate )
 				{
-					var cfga = this.AuthenticateAsync().ConfigureAwait( false );
-
-					await cfga;
+					await this.AuthenticateAsync().ConfigureAwait( false );
 				}
 				else
 				{
@@ -84,9 +82,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 					publicClientApp.UserTokenCache.SetBeforeAccess( this.OnBeforeAccess );
 
-					var atGetAllAccounts = publicClientApp.GetAccountsAsync().ConfigureAwait( false );
-
-					var allAccounts = await atGetAllAccounts;
+					var allAccounts = await publicClientApp.GetAccountsAsync().ConfigureAwait( false );
 
 					// The after-access hook is attached only now, so loading accounts does not
 					// overwrite the stored cache; from here on, any cache change is kept for
@@ -95,26 +91,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
 					// With no cached account, null is passed and MSAL is expected to throw
 					// MsalUiRequiredException, which leads to the interactive sign-in below.
-					var aquireTokenSilent = publicClientApp.AcquireTokenSilent( new[] { "https://outlook.office365.com/EWS.AccessAsUser.All" }, allAccounts.FirstOrDefault() );
-
-					var authenticationResult = await aquireTokenSilent.ExecuteAsync();
+					var authenticationResult = await publicClientApp.AcquireTokenSilent( new[] { "https://outlook.office365.com/EWS.AccessAsUser.All" }, allAccounts.FirstOrDefault() ).ExecuteAsync();
 
 					this.credentials.SetGlobalCredentials( authenticationResult, this.serializedTokenCache, TokenCacheFormat );
 				}
 			}
-			catch( Exception ex5 )
+			catch( Exception ex )
 			{
 				// Only a UI-required failure falls back to interactive sign-in; any other error is
 				// logged and the stored credentials stay as they were.
-				if( ex5 is MsalUiRequiredException )
+				if( ex is MsalUiRequiredException )
 				{
-					var atAuthenticate = this.AuthenticateAsync().ConfigureAwait( false );
-
-					await atAuthenticate;
+					await this.AuthenticateAsync().ConfigureAwait( false );
 				}
 				else
 				{
-					ApplicationLog.WriteError( ex5 );
+					ApplicationLog.WriteError( ex );
 				}
 			}
 		}

@@ -20,9 +20,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             binding.Security.Mode = BasicHttpSecurityMode.Transport;
             binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
             EndpointAddress remoteAddress = new EndpointAddress(new Uri(BitStream.Lookup(35994)), Array.Empty<System.ServiceModel.Channels.AddressHeader>());
-            ExchangeServicePortTypeClient tci = new ExchangeServicePortTypeClient(binding, remoteAddress);
-            tci.ClientCredentials.UserName.UserName = username;
-            tci.ClientCredentials.UserName.Password = password;
+            ExchangeServicePortTypeClient client = new ExchangeServicePortTypeClient(binding, remoteAddress);
+            client.ClientCredentials.UserName.UserName = username;
+            client.ClientCredentials.UserName.Password = password;
             CalendarViewType calendarViewType = new CalendarViewType()
             {
                 StartDate = from,
@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturned = 78,
                 MaxEntriesReturnedSpecified = true
             };
-            return GetCalendarItems(tci, calendarViewType);
+            return GetCalendarItems(client, calendarViewType);
         }
 
         private static IEnumerable<CalendarItemType> GetCalendarItems(
@@ -55,14 +55,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             // other request headers are left null.
             FindItemResponse response = client.FindItem(new FindItemRequest(null, null, null, null, DateTimePrecisionType.Seconds, null, findItemType));
             // One folder is queried, so only the first response message is examined.
-            ResponseMessageType message = ((BaseResponseMessageType)response.FindItemResponse1).ResponseMessages.Items[0];
+            ResponseMessageType message = response.FindItemResponse1.ResponseMessages.Items[0];
             if (message.ResponseClass != ResponseClassType.Success)
-                throw new Exception(string.Format(BitStream.Lookup(35650), (object)message.ResponseCode, (object)message.MessageText));
+                throw new Exception(string.Format(BitStream.Lookup(35650), message.ResponseCode, message.MessageText));
             ArrayOfRealItemsType realItems = (ArrayOfRealItemsType)((FindItemResponseMessageType)message).RootFolder.Item;
             // An empty range comes back as null Items. This is mapped to an empty array, so
             // callers can always enumerate.
             if (realItems.Items == null)
-                return (IEnumerable<CalendarItemType>)new CalendarItemType[0];
+                return new CalendarItemType[0];
             // Cast is lazy. A non-calendar item would only throw when the result is enumerated.
             return realItems.Items.Cast<CalendarItemType>();
         }

@@ -11,7 +11,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// the timeline factory and added, an edited one is updated in place. The token fields are
         /// stored as the calendar service stores renewed ones.
         /// </summary>
-        private bool mc()
+        private bool SaveTimeline()
         {
             if (!this.IsAuthSuccess)
                 return false;

@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly Office365Authentication authentication;
         private readonly Office365Credentials credentials;
         private readonly Office365CalendarService calendarService;
-        private readonly IPE ipe;
+        private readonly IPE passwordEncryptor;
         private readonly GlobalAppSettings globalAppSettings;
         private bool isEditing;
         private DelegateCommand testConnectionCommand;
@@ -99,7 +99,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             {
                 // Reference equality means that assigning the same exception instance again raises
                 // no change notification.
-                if (object.ReferenceEquals((object)this.error, (object)value))
+                if (object.ReferenceEquals(this.error, value))
                     return;
                 this.error = value;
                 this.OnPropertyChanged(BitStream.Lookup(35617));
@@ -112,7 +112,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
           Office365Credentials credentials,
           Office365Authentication authentication,
           Office365CalendarService office365CalenderService,
-          IPE iIpe,
+          IPE passwordEncryptor,
           GlobalAppSettings globalAppSettings)
         {
             this.timelineFactory = timelineFactory;
@@ -120,7 +120,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             this.credentials = credentials;
             this.authentication = authentication;
             this.calendarService = office365CalenderService;
-            this.ipe = iIpe;
+            this.passwordEncryptor = passwordEncryptor;
             this.globalAppSettings = globalAppSettings;
             this.Name = Translation.Current[BitStream.Lookup(35626)];
             this.Title = Translation.Current[BitStream.Lookup(35626)];
@@ -169,7 +169,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             {
                 // The previous result is cleared first, so a failed earlier attempt is not shown
                 // while this one runs.
-                this.Error = (Exception)null;
+                this.Error = null;
                 this.ConnectionStatusVisible = false;
                 // Interactive sign-in is allowed only when adding a timeline. When editing, the
                 // refresh is silent.
@@ -200,12 +200,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// New timelines get a fixed default green (137, 201, 116). Edited ones keep their stored
         /// color.
         /// </summary>
-        private int GetTimelineColor() => this.State.EditedTimeline == null ? ColorHelper.RgbValuesToColor((byte)137, (byte)201, (byte)116) : ((ExchangeCalendarTimeline)this.State.EditedTimeline).Color;
+        private int GetTimelineColor() => this.State.EditedTimeline == null ? ColorHelper.RgbValuesToColor(137, 201, 116) : ((ExchangeCalendarTimeline)this.State.EditedTimeline).Color;
 
         /// <summary>
         /// This is a single-page wizard: there is no next page, and this page is last.
         /// </summary>
-        public override WizardModel<TimelineEditorWizardState> GetNextPage() => (WizardModel<TimelineEditorWizardState>)null;
+        public override WizardModel<TimelineEditorWizardState> GetNextPage() => null;
 
         public override bool IsLastPage => true;
 
@@ -213,14 +213,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
         /// <summary>
         /// A missing or non-numeric interval is reset to a default instead of failing the page.
-        /// Only the outcome of mc decides whether the wizard may finish.
+        /// Only the outcome of SaveTimeline decides whether the wizard may finish.
         /// </summary>
         private bool Validate()
         {
-            int result1;
-            if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out result1))
+            if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out _))
                 this.UpdateInterval = BitStream.Lookup(35578);
-            if (this.mc())
+            if (this.SaveTimeline())
                 return true;
             // Showing the status panel here tells the user why the page would not advance.
             this.ConnectionStatusVisible = true;
