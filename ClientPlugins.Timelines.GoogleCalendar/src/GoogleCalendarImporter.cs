@@ -60,8 +60,7 @@ public class GoogleCalendarImporter
                         act.Group = group;
                         act.AdditionalData = calendarEvent.Description;
 
-                        bool isAllDay = calendarEvent.IsAllDay;
-                        if (isAllDay)
+                        if (calendarEvent.IsAllDay)
                         {
                             // A kept all-day event is stretched to exactly the requested period
                             // and marked inactive.

@@ -56,9 +56,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 			});
 
 			var colors = await service.Colors.Get().ExecuteAsync();
-			var colorsDictionary = colors.Calendar;
 
-			_calendarColors = colorsDictionary;
+			_calendarColors = colors.Calendar;
 		}
 
 		public async Task<UserCredential> GetCredentialsAsync(string timelineKey, CancellationToken cancellationToken = default(CancellationToken))
@@ -73,7 +72,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				return await GoogleWebAuthorizationBroker.AuthorizeAsync(clientSecrets, new[] { CalendarService.Scope.CalendarReadonly },
 					timelineKey, cancellationToken, _fileDataStore).ConfigureAwait(false);
 			}
-			catch (ArgumentException e)
+			catch (ArgumentException)
 			{
 				// The original ArgumentException is replaced by a message-only exception, so its
 				// details are lost.
@@ -96,7 +95,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 				ApplicationName = Texts.GoogleCalendarPlugin_ApplicationName,
 			});
 
-			// As at line 121, only the first page of the calendar list is read.
+			// As with the events below, only the first page of the calendar list is read.
 			var calendarList = await service.CalendarList.List().ExecuteAsync();
 			// A null calendarIds means every calendar in the list is kept; an empty array keeps
 			// none.
@@ -128,10 +127,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 			// Only the first page of results is read; NextPageToken is not followed, so events
 			// beyond that page are not returned.
-			var events = await calendarRequest.ExecuteAsync();
-
-			return events;
-
+			return await calendarRequest.ExecuteAsync();
 		}
 
 		public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
