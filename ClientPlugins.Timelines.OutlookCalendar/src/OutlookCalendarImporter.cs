@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     comOutlookApp = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
-                var comOutlookStore = comOutlookApp.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, comOutlookApp, new object[] { });
+                var comOutlookSession = comOutlookApp.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, comOutlookApp, new object[] { });
 
                 var result = new List<Activity>();
                 var allOutlookGroups = new OutlookGroups();
@@ -100,7 +100,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // A null calendar id means the user's default calendar folder.
                     var outlookItemsFolder = outlookCal.OutlookCalendarId == null
                         ? comOutlookNameSpace.GetType().InvokeMember("GetDefaultFolder", System.Reflection.BindingFlags.InvokeMethod, null, comOutlookNameSpace, new object[] { OlFolderCalendar })
-                        : comOutlookStore.GetType().InvokeMember("GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, null, comOutlookStore, new object[] { outlookCal.OutlookCalendarId });
+                        : comOutlookSession.GetType().InvokeMember("GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, null, comOutlookSession, new object[] { outlookCal.OutlookCalendarId });
 
                     var outlookItems = outlookItemsFolder.GetType().InvokeMember("Items", 
                         System.Reflection.BindingFlags.GetProperty, 
@@ -211,7 +211,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
 
                 Marshal.ReleaseComObject(comOutlookNameSpace);
-                Marshal.ReleaseComObject(comOutlookStore);
+                Marshal.ReleaseComObject(comOutlookSession);
 
                 return result.ToArray();
             }
@@ -256,9 +256,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         /// <summary>
         /// Walks a folder collection depth-first, adding calendar folders with their path and entry
-        /// id to f.
+        /// id to folders.
         /// </summary>
-        private static void GetAllCalFolders(List<OutlookCalendarFolder> f, string parentName, object subFolders, int level)
+        private static void GetAllCalFolders(List<OutlookCalendarFolder> folders, string parentName, object subFolders, int level)
         {
             var comOutlookFolder = subFolders.GetType().InvokeMember("GetFirst", System.Reflection.BindingFlags.InvokeMethod, null, subFolders, null);
             while (comOutlookFolder != null)
@@ -275,7 +275,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         var folderID = comOutlookFolder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, comOutlookFolder, new object[] { });
 
-                        f.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(parentName) ? folderName.ToString() : parentName + @"\" + (folderName == null ? null : folderName.ToString()), Id = folderID.ToString() });
+                        folders.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(parentName) ? folderName.ToString() : parentName + @"\" + (folderName == null ? null : folderName.ToString()), Id = folderID.ToString() });
                     }
 
                     //get subfolder
@@ -285,7 +285,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // which bounds the walk through large mail trees.
                     if (folderItemType == OlAppointmentItem || level <= 1)
                     {
-                        GetAllCalFolders(f, string.IsNullOrEmpty(parentName) ? folderName.ToString() : parentName + @"\" + (folderName == null ? null : folderName.ToString()), nextLevelSubFolders, level + 1);
+                        GetAllCalFolders(folders, string.IsNullOrEmpty(parentName) ? folderName.ToString() : parentName + @"\" + (folderName == null ? null : folderName.ToString()), nextLevelSubFolders, level + 1);
                     }
 
                     Marshal.ReleaseComObject(nextLevelSubFolders);

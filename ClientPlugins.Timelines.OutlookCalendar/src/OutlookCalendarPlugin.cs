@@ -22,7 +22,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar {
 		/// </summary>
 		public const int DefaultUpdateIntervalInSeconds = 120;
 
-		private const string TimelineNameAssistantKey = "ManicTime.Plugin.OutlookCalendar.Name";
+		private const string OutlookCalendarPluginNameKey = "ManicTime.Plugin.OutlookCalendar.Name";
 
 		public OutlookCalendarPlugin(
 			ITranslator translator,
@@ -33,11 +33,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar {
 			Func<AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel,
 			OutlookCalendarActivityFetcher outlookCalendarActivityFetcher) {
 			// Multiple instances are allowed, so different sets of calendars can be separate timelines.
-			var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(TimelineNameAssistantKey))
+			var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(OutlookCalendarPluginNameKey))
 				.WithAllowMultipleInstances(true);
 
 			timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName,
-				() => new OutlookCalendarTimeline(timelineType, TimelineNameAssistantKey, TimelineNameAssistantKey,
+				() => new OutlookCalendarTimeline(timelineType, OutlookCalendarPluginNameKey, OutlookCalendarPluginNameKey,
 					a => a.TimelineType.GetDefaultDisplayName()));
 			timelineTypeRegistry.RegisterTimeline(timelineType);
 			// Activities are grouped by category or subject, so they are plain activities.
@@ -46,7 +46,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar {
 			sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, loader);
 			sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, outlookCalendarActivityFetcher);
 			sourceTypeRegistry.RegisterAddTimelineViewModelFactory(TimelineTypeName, createAddOutlookCalendarSourceTimelineViewModel);
-			sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(TimelineNameAssistantKey), 1)
+			sourceTypeRegistry.RegisterSourceType(new SourceType(SourceTypeName, () => translator.GetTranslation(OutlookCalendarPluginNameKey), 1)
 				.WithHelpTopic(WebTopics.HelpAddOutlookTimeline));
 		}
 	}

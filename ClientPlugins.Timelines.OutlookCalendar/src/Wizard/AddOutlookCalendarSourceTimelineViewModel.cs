@@ -178,7 +178,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // A blank or non-numeric interval is replaced with the default before validation.
                 // This is why the int.Parse calls further down only ever see text that parsed as
                 // an int.
-                if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out var updateInterval))
+                if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
                     UpdateInterval = OutlookCalendarPlugin.DefaultUpdateIntervalInSeconds.ToString();
 
                 if (!ValidateConnection())
@@ -224,10 +224,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     var timeline = (OutlookCalendarTimeline)_timelineFactory.Create(OutlookCalendarPlugin.TimelineTypeName, OutlookCalendarPlugin.TimelineTypeName);
                     timeline.SourceTypeName = OutlookCalendarPlugin.TimelineTypeName;
                     timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[TranslationKeys.CalendarImportStandard] : Title;
-                    // The 120 fallback only applies to an empty string. CanMoveToNextPage has
+                    // The default fallback only applies to an empty string. CanMoveToNextPage has
                     // already replaced an empty value with the default, so that default is what
                     // normally applies.
-                    timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 120 : int.Parse(UpdateInterval));
+                    timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? OutlookCalendarPlugin.DefaultUpdateIntervalInSeconds : int.Parse(UpdateInterval));
                     timeline.SourceAddress = string.Empty;
                     timeline.UseCategories = UseCategories;
                     timeline.OutlookCalendars = outlookCalendars;
@@ -249,7 +249,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     // UpdateTimeline. No preview import runs on this path.
                     var timeline = (OutlookCalendarTimeline)State.EditedTimeline;
                     timeline.DisplayName = string.IsNullOrEmpty(Title) ?  Translation.Current[TranslationKeys.CalendarImportStandard] : Title; 
-                    timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 120 : int.Parse(UpdateInterval));
+                    timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? OutlookCalendarPlugin.DefaultUpdateIntervalInSeconds : int.Parse(UpdateInterval));
                     timeline.SourceAddress = string.Empty;
                     timeline.UseCategories = UseCategories;
                     timeline.OutlookCalendars = outlookCalendars;
