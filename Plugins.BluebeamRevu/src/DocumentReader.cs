@@ -11,9 +11,9 @@ internal static class DocumentReader
 	{
 		reader.ReadUInt32();
 		reader.ReadInt64();
-		uint num = reader.ReadUInt32();
+		uint count = reader.ReadUInt32();
 		// The count is read as unsigned and cast to int, so it must fit in an int.
-		return Enumerable.Range(1, (int)num).Select(delegate(int _)
+		return Enumerable.Range(1, (int)count).Select(delegate(int _)
 		{
 			reader.ReadInt64();
 			reader.ReadBoolean();
