@@ -24,15 +24,15 @@ public class CustomTitlePlugin : IDisposable
         _jumpListRecentFileRetriever = jumpListRecentFileRetriever;
         var settingsSnapshot = appSettings.GetSnapshot();
         _customTitleRetreiver = customTitleRetreiver;
-        UpdateLocalRulesFile(settingsSnapshot);
+        ApplyUseCustomTitleRetriever(settingsSnapshot);
         // The older applied-rules file is migrated first, so the default is only written below
         // when there was nothing to take over.
         MergeRulesFiles(Path.Combine(settingsSnapshot.DataDir(), "CustomApplicationTitleRulesApplied.txt"), _customTitleRetreiver.GetLocalRulesFilePath());
-        MergeRulesFiles(_customTitleRetreiver.GetLocalRulesFilePath());
-        _safeSubscription = appSettings.SafeSubscribe(UpdateLocalRulesFile);
+        CreateDefaultRulesFile(_customTitleRetreiver.GetLocalRulesFilePath());
+        _safeSubscription = appSettings.SafeSubscribe(ApplyUseCustomTitleRetriever);
     }
 
-    private void UpdateLocalRulesFile(IGlobalAppSettingsSnapshot appSettings)
+    private void ApplyUseCustomTitleRetriever(IGlobalAppSettingsSnapshot appSettings)
     {
         // A missing or null setting counts as off.
         var useCustomTitleRetriever = appSettings.Get<bool?>("UseCustomTitleRetriever") ?? false;
@@ -55,7 +55,7 @@ public class CustomTitlePlugin : IDisposable
                 File.Delete(newRulesFilePath);
             else if (!File.Exists(rulesFilePath))
             {
-                UpdateLocalRulesFile(rulesFilePath);
+                CreateParentDirectory(rulesFilePath);
                 File.Move(newRulesFilePath, rulesFilePath);
             }
             else if (File.ReadAllText(rulesFilePath) == Resource.ii)
@@ -72,13 +72,13 @@ public class CustomTitlePlugin : IDisposable
         }
     }
 
-    private void MergeRulesFiles(string applicationTitleFilePath)
+    private void CreateDefaultRulesFile(string applicationTitleFilePath)
     {
         try
         {
             if (!File.Exists(applicationTitleFilePath))
             {
-                UpdateLocalRulesFile(applicationTitleFilePath);
+                CreateParentDirectory(applicationTitleFilePath);
                 File.WriteAllText(applicationTitleFilePath, Resource.ii);
                 ApplicationLog.WriteInfo("Creating OrderedApplicationTitleRules file. Path:{0}", applicationTitleFilePath);
             }
@@ -93,9 +93,9 @@ public class CustomTitlePlugin : IDisposable
     /// File.Move and File.WriteAllText fail when the parent directory is missing, so it is created
     /// first.
     /// </summary>
-    private static void UpdateLocalRulesFile(string newRulesFilePath)
+    private static void CreateParentDirectory(string filePath)
     {
-        var directory = Path.GetDirectoryName(newRulesFilePath);
+        var directory = Path.GetDirectoryName(filePath);
         if (directory != null && !Directory.Exists(directory))
             Directory.CreateDirectory(directory);
     }

@@ -19,13 +19,12 @@ public class CustomTitlePluginServiceConfigurator : IServiceConfigurator
     {
         // The same retriever instance is registered below under both its own type and
         // IDocumentRetreiver, so both lookups share one object.
-        CustomTitleRetreiver? customTitleRetreiver = default;
         // Created here so the title retriever and the plugin share this instance and its enabled
         // state.
         JumpListRecentFileRetriever jumpListRecentFileRetriever = new();
-        customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
+        var customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
         services.AddSingleton(jumpListRecentFileRetriever);
-        services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver!);
-        services.AddSingleton(customTitleRetreiver!);
+        services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
+        services.AddSingleton(customTitleRetreiver);
     }
 }

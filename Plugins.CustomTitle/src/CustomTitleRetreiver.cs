@@ -200,20 +200,20 @@ namespace Plugins.CustomTitle
 
         /// <summary>
         /// Returns true when titleRegex matched at least once. Every match is replaced with
-        /// fileRegex expanded through Match.Result, so $1 and ${name} refer to that match's groups,
+        /// replacement expanded through Match.Result, so $1 and ${name} refer to that match's groups,
         /// and the text outside the matches is kept. For example, title "a.txt - Editor" with
         /// pattern "(.+) - Editor" and replacement "$1" gives "a.txt".
         /// </summary>
-        private bool FileTitleGroupParser(string fileTitle, string titleRegex, string fileRegex, out string? documentName)
+        private bool FileTitleGroupParser(string fileTitle, string titleRegex, string replacement, out string? documentName)
         {
-            int nameGroup = 0;
+            int matchCount = 0;
             documentName = Regex.Replace(fileTitle, titleRegex,
                 (m) =>
                 {
-                    nameGroup++;
-                    return m.Result(fileRegex);
+                    matchCount++;
+                    return m.Result(replacement);
                 });
-            return nameGroup > 0;
+            return matchCount > 0;
         }
 
         public void Dispose()
@@ -306,18 +306,18 @@ namespace Plugins.CustomTitle
         }
 
         /// <summary>
-        /// If extraUrlDTOs contains the index, and if it's not null returns it. If it's null returns null. If it does not contain index, returns null.
+        /// If ruleParts contains the index, and if it's not null returns it. If it's null returns null. If it does not contain index, returns null.
         /// </summary>
-        internal static string? GetRulePart(string[] extraUrlDTOs, int index)
+        internal static string? GetRulePart(string[] ruleParts, int index)
         {
             // Columns that are missing, or that are empty after trimming, become null, and a null
             // part switches its rule step to the non-replacement path.
-            if (extraUrlDTOs.Length > index)
+            if (ruleParts.Length > index)
             {
-                var _replacementTitleRegex = extraUrlDTOs[index]?.Trim();
-                if (_replacementTitleRegex != null && !string.IsNullOrEmpty(_replacementTitleRegex))
+                var rulePart = ruleParts[index]?.Trim();
+                if (rulePart != null && !string.IsNullOrEmpty(rulePart))
                 {
-                    return _replacementTitleRegex;
+                    return rulePart;
                 }
             }
 
