@@ -45,7 +45,7 @@ internal sealed class Pair<TFirst, TSecond>
         Pair<TFirst, TSecond> other = obj as Pair<TFirst, TSecond>;
         // Same reference is equal at once; otherwise both members must match under their default
         // comparers.
-        if ((object) this == (object) other)
+        if (this == other)
         {
             return true;
         }
@@ -65,11 +65,9 @@ internal sealed class Pair<TFirst, TSecond>
     {
         string format = n.eu(21204);
         object[] values = new object[2];
-        TFirst firstValue = this.first;
         // Null members are passed as null, which string.Format writes as empty text.
-        values[0] = (object) firstValue != null ? firstValue.ToString() : null;
-        TSecond secondValue = this.second;
-        values[1] = (object) secondValue != null ? secondValue.ToString() : null;
+        values[0] = this.first?.ToString();
+        values[1] = this.second?.ToString();
         return string.Format((IFormatProvider) null, format, values);
     }
 }
@@ -136,7 +134,7 @@ internal sealed class Quadruple<TFirst, TSecond, TThird, TFourth>
     public override bool Equals(object obj)
     {
         Quadruple<TFirst, TSecond, TThird, TFourth> other = obj as Quadruple<TFirst, TSecond, TThird, TFourth>;
-        if ((object) this == (object) other)
+        if (this == other)
         {
             return true;
         }
@@ -158,14 +156,10 @@ internal sealed class Quadruple<TFirst, TSecond, TThird, TFourth>
     {
         string format = n.eu(21035);
         object[] values = new object[4];
-        TFirst firstValue = this.first;
-        values[0] = (object) firstValue != null ? firstValue.ToString() : null;
-        TSecond secondValue = this.second;
-        values[1] = (object) secondValue != null ? secondValue.ToString() : null;
-        TThird thirdValue = this.third;
-        values[2] = (object) thirdValue != null ? thirdValue.ToString() : null;
-        TFourth fourthValue = this.fourth;
-        values[3] = (object) fourthValue != null ? fourthValue.ToString() : null;
+        values[0] = this.first?.ToString();
+        values[1] = this.second?.ToString();
+        values[2] = this.third?.ToString();
+        values[3] = this.fourth?.ToString();
         return string.Format((IFormatProvider) null, format, values);
     }
 }
