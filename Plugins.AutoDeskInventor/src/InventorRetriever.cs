@@ -20,17 +20,17 @@ public class InventorRetriever : DocumentRetreiverBase
 
 	protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
 	{
-		return Execute();
+		return GetActiveDocumentInfo();
 	}
 
-	private DocumentInfo? Execute()
+	private DocumentInfo? GetActiveDocumentInfo()
 	{
 		DocumentInfo? result = null;
-		dynamic? iapplication = null;
+		dynamic? inventorApplication = null;
 		try
 		{
-			iapplication = MarshalEx.GetActiveObject("Inventor.Application");
-			dynamic document = ReflectionDynamicWrapperExtension.Wrap(iapplication).ThisDocument;
+			inventorApplication = MarshalEx.GetActiveObject("Inventor.Application");
+			dynamic document = ReflectionDynamicWrapperExtension.Wrap(inventorApplication).ThisDocument;
 			dynamic fullFileName = ReflectionDynamicWrapperExtension.Wrap(document).FullFileName;
 			// With no file name there is nothing to report, so the caller gets null.
 			if (string.IsNullOrEmpty(fullFileName))
@@ -48,8 +48,8 @@ public class InventorRetriever : DocumentRetreiverBase
 		{
 			// Runs on success, early return or exception, so the application reference is always
 			// released once it was obtained.
-			if (iapplication != null)
-				Marshal.ReleaseComObject(iapplication);
+			if (inventorApplication != null)
+				Marshal.ReleaseComObject(inventorApplication);
 		}
 
 		return result;

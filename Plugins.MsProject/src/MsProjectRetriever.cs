@@ -37,12 +37,12 @@ public class MsProjectRetriever : DocumentRetreiverBase
     /// </summary>
     private DocumentInfo GetDocInfo()
     {
-        object obj = null;
+        object projectApplication = null;
         object activeProject = null;
         try
         {
-            obj = MarshalEx.GetActiveObject("MSProject.Application");
-            activeProject = obj.GetType().InvokeMember("ActiveProject", BindingFlags.GetProperty, null, obj, null);
+            projectApplication = MarshalEx.GetActiveObject("MSProject.Application");
+            activeProject = projectApplication.GetType().InvokeMember("ActiveProject", BindingFlags.GetProperty, null, projectApplication, null);
             dynamic projectName = activeProject.GetType().InvokeMember("Name", BindingFlags.GetProperty, null, activeProject, null);
 
             if (string.IsNullOrEmpty(projectName))
@@ -60,8 +60,8 @@ public class MsProjectRetriever : DocumentRetreiverBase
         {
             if (activeProject != null)
                 Marshal.ReleaseComObject(activeProject);
-            if (obj != null)
-                Marshal.ReleaseComObject(obj);
+            if (projectApplication != null)
+                Marshal.ReleaseComObject(projectApplication);
         }
     }
 }
