@@ -17,11 +17,11 @@ public class CustomTitlePluginServiceConfigurator : IServiceConfigurator
 
     public void ConfigureServices(IServiceCollection services)
     {
-        // The same retriever instance is registered below under both its own type and
-        // IDocumentRetreiver, so both lookups share one object.
         // Created here so the title retriever and the plugin share this instance and its enabled
         // state.
         JumpListRecentFileRetriever jumpListRecentFileRetriever = new();
+        // The same retriever instance is registered below under both its own type and
+        // IDocumentRetreiver, so both lookups share one object.
         var customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
         services.AddSingleton(jumpListRecentFileRetriever);
         services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
